@@ -1,11 +1,14 @@
 using System;
+using System.Collections.Generic;
+using Soltazo.Kn.Trace.Server.Trace.Interfaces;
 
 namespace Soltazo.Kn.Trace.Server.Trace
 {
 	/// <summary>
 	/// Shared neighbour offsets make this class not safe to use from several threads at once.
 	/// </summary>
-	class Thinning  
+	[BitmapFilter("Thinning")]
+	class Thinning : IBitmapFilter
 	{
 		static int one;
 		static int two;
@@ -19,6 +22,71 @@ namespace Soltazo.Kn.Trace.Server.Trace
 		
 		public Thinning()
 		{
+		}
+
+		public void Init(IDictionary<string, string> confValues)
+		{
+		}
+
+		/// <summary>
+		/// Thins pen lines (value 1) to one pixel: odd and even passes alternate, each clearing a pixel
+		/// as soon as Check allows it, until two passes in a row clear nothing. The rows are laid into
+		/// one buffer and copied back; the passes leave the outermost rows and columns as a margin, so
+		/// every neighbour lies inside the buffer and a line running on into the next tile still
+		/// reaches the tile's edge.
+		/// </summary>
+		public unsafe byte[][] Filter(byte[][] bitmap)
+		{
+			int height = bitmap.Length;
+			int width = bitmap[0].Length;
+			byte[] buffer = new byte[width * height];
+
+			for (int y = 0; y < height; y++)
+			{
+				Array.Copy(bitmap[y], 0, buffer, y * width, width);
+			}
+
+			// neighbours clockwise, starting on the right
+			one = 1;
+			two = width + 1;
+			three = width;
+			four = width - 1;
+			five = -1;
+			six = -width - 1;
+			seven = -width;
+			eight = -width + 1;
+
+			bool odd = true;
+			int idlePasses = 0;
+
+			fixed (byte* p = buffer)
+			{
+				while (idlePasses < 2)
+				{
+					int cleared = 0;
+					for (int y = 1; y < height - 1; y++)
+					{
+						for (int i = y * width + 1; i < y * width + width - 1; i++)
+						{
+							if (p[i] == 1 && Check(p + i, odd))
+							{
+								p[i] = 0;
+								cleared++;
+							}
+						}
+					}
+
+					idlePasses = cleared > 0 ? 0 : idlePasses + 1;
+					odd = !odd;
+				}
+			}
+
+			for (int y = 0; y < height; y++)
+			{
+				Array.Copy(buffer, y * width, bitmap[y], 0, width);
+			}
+
+			return bitmap;
 		}
 
 		/// <summary>
