@@ -14,6 +14,7 @@ namespace Soltazo.Kn.Trace.Server.Tests
         [Fact]
         public void ThinningLeavesAClosedOnePixelRingAndKeepsLineEnds()
         {
+            // a pen ring 3 px wide from 5 to 24, and a one-pixel line on row 27 from 5 to 24
             byte[][] bitmap = Enumerable.Range(0, 30).Select(i => new byte[30]).ToArray();
             for (int y = 5; y < 25; y++)
             {
