@@ -27,7 +27,7 @@ namespace Soltazo.Kn.Trace.Server.Tests
             string body;
             Assert.Equal(200, run.Get("/trace/simple/50.0800;14.4188", out body));
 
-            AssertCorners(0, body.Split('|').Select(p => p.Split(';').Select(Parse).ToArray()).ToArray());
+            AssertCorners(0, Outline(body));
         }
 
         [Fact]
@@ -78,7 +78,7 @@ namespace Soltazo.Kn.Trace.Server.Tests
 
                 Assert.Equal(200, own.Get("/trace/simple/50.0812;14.4214", out second));
                 Assert.Equal(first, second);
-                AssertCorners(1, second.Split('|').Select(p => p.Split(';').Select(Parse).ToArray()).ToArray());
+                AssertCorners(1, Outline(second));
             }
         }
 
@@ -95,12 +95,20 @@ namespace Soltazo.Kn.Trace.Server.Tests
         }
 
         /// <summary>
+        /// Points of an outline written as "lat;lon|lat;lon|…", as map.txt and /trace/simple/ have it.
+        /// </summary>
+        private static double[][] Outline(string text)
+        {
+            return text.Split('|').Select(p => p.Split(';').Select(Parse).ToArray()).ToArray();
+        }
+
+        /// <summary>
         /// Each corner of map.txt's outline on the given line has one answered point near it.
         /// </summary>
         private static void AssertCorners(int line, double[][] points)
         {
             string outline = File.ReadAllLines(Path.Combine(ServerRun.Bin, "map.txt"))[line];
-            double[][] corners = outline.Split('|').Select(p => p.Split(';').Select(Parse).ToArray()).ToArray();
+            double[][] corners = Outline(outline);
 
             Assert.Equal(corners.Length, points.Length);
             foreach (double[] corner in corners)
