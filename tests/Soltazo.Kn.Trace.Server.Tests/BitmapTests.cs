@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using Soltazo.Kn.Trace.Server.Cache;
 using Soltazo.Kn.Trace.Server.Trace;
 using Soltazo.Kn.Trace.Server.Wms;
 using Xunit;
@@ -82,6 +84,19 @@ namespace Soltazo.Kn.Trace.Server.Tests
             stream.Position = 0;
 
             Assert.Equal(bitmap, preparer.Load(stream));
+        }
+
+        [Fact]
+        public void ARunLongerThanTheReadIsKeptForTheNextRead()
+        {
+            // five 1s, then four 0s
+            RleStream rle = new RleStream(new MemoryStream(new byte[] { 128 + 5, 4 }), CompressionMode.Decompress);
+            byte[] buffer = new byte[3];
+
+            Assert.Equal(3, rle.Read(buffer, 0, 3));
+            Assert.Equal(new byte[] { 1, 1, 1 }, buffer);
+            Assert.Equal(3, rle.Read(buffer, 0, 3));
+            Assert.Equal(new byte[] { 1, 1, 0 }, buffer);
         }
     }
 }

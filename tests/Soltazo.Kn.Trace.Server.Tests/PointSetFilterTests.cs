@@ -103,6 +103,21 @@ namespace Soltazo.Kn.Trace.Server.Tests
         }
 
         [Fact]
+        public void LineWidthCorrectionShiftsNothingWhereItMeasuresNothing()
+        {
+            // all pen: neither track nor background within 10 px of any edge
+            byte[][] bitData = Enumerable.Range(0, 60).Select(y => Enumerable.Repeat((byte)1, 60).ToArray()).ToArray();
+
+            Assert.Equal(
+                Points(12, 12, 47, 12, 47, 47, 12, 47).Select(p => p.Point),
+                Run(new LineWidthCorrection(), "", Points(12, 12, 47, 12, 47, 47, 12, 47), null, bitData));
+            // a corner given twice makes an edge of length zero
+            Assert.Equal(
+                Points(12, 12, 47, 12, 47, 12, 47, 47, 12, 47).Select(p => p.Point),
+                Run(new LineWidthCorrection(), "", Points(12, 12, 47, 12, 47, 12, 47, 47, 12, 47), null, bitData));
+        }
+
+        [Fact]
         public void UnavailableFilterNameIsSkippedWithItsMessage()
         {
             StringWriter output = new StringWriter();

@@ -105,7 +105,7 @@ namespace Soltazo.Kn.Trace.Server.Tests
             return p;
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();

@@ -79,6 +79,18 @@ namespace Soltazo.Kn.Trace.Server.Tests
                 Assert.Equal(200, own.Get("/trace/simple/50.0812;14.4214", out second));
                 Assert.Equal(first, second);
                 AssertCorners(1, Outline(second));
+
+                // a cache file cut short answers 404, not a hang
+                foreach (string file in Directory.GetFiles(own.Folder, "*.kn"))
+                {
+                    using (FileStream stream = File.OpenWrite(file))
+                    {
+                        stream.SetLength(stream.Length / 2);
+                    }
+                }
+
+                Assert.Equal(404, own.Get("/trace/simple/50.0812;14.4214", out second));
+                Assert.Contains("EndOfStreamException", second);
             }
         }
 

@@ -8,6 +8,9 @@ namespace Soltazo.Kn.Trace.Server.Cache
     {
         private CompressionMode mode;
         private Stream targetStream;
+        // The part of the last read run that did not fit into the caller's range.
+        private int runLength;
+        private byte runValue;
 
         public RleStream(Stream targetStream, CompressionMode mode)
         {
@@ -53,22 +56,32 @@ namespace Soltazo.Kn.Trace.Server.Cache
 
         public override int Read(byte[] buffer, int offset, int count)
         {
+            int start = offset;
             int target = offset + count;
 
             while (offset < target)
             {
-                int b = targetStream.ReadByte();
-                
-                int len = b % 128;
-                byte value = (byte)(b / 128);
-
-                for (int i = 0; i < len; i++)
+                if (runLength == 0)
                 {
-                    buffer[offset++] = value;
+                    int b = targetStream.ReadByte();
+
+                    // End of the underlying stream: return what was read.
+                    if (b < 0)
+                    {
+                        break;
+                    }
+
+                    runLength = b % 128;
+                    runValue = (byte)(b / 128);
+                }
+
+                for (; runLength > 0 && offset < target; runLength--)
+                {
+                    buffer[offset++] = runValue;
                 }
             }
 
-            return count;
+            return offset - start;
         }
 
         public override long Seek(long offset, SeekOrigin origin)

@@ -180,8 +180,8 @@ namespace Soltazo.Kn.Trace.Server.Trace
 
 		private static unsafe bool checkFourEven(byte* pIn)
 		{
-			if ((pIn[three] & pIn[five]) == 1 && (pIn[two] | pIn[six]) == 1 && ((pIn[three] & pIn[four] & pIn[seven] & pIn[eight]) == 0)
-				|| (pIn[five] & pIn[seven]) == 1 && (pIn[four] | pIn[eight]) == 1 && ((pIn[two] & pIn[five] & pIn[three] & pIn[six]) == 0))
+			if ((pIn[three] & pIn[five]) == 1 && (pIn[two] | pIn[six]) == 1 && ((pIn[one] & pIn[four] & pIn[seven] & pIn[eight]) == 0)
+				|| (pIn[five] & pIn[seven]) == 1 && (pIn[four] | pIn[eight]) == 1 && ((pIn[two] & pIn[one] & pIn[three] & pIn[six]) == 0))
 				return true;
 			else
 				return false;

@@ -145,6 +145,7 @@ namespace Soltazo.Kn.Trace.Server.Tracer
                 if (anyFound) 
                     continue;
 
+                sortedPoints.Add(new TracePoint(current, sortedPoints.Count));
                 break;
             }
 

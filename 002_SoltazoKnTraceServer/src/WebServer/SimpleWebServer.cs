@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Net.Sockets;
 using System.Threading;
+using System.Web;
 
 namespace Soltazo.Kn.Trace.Server.WebServer
 {
@@ -171,11 +172,23 @@ namespace Soltazo.Kn.Trace.Server.WebServer
                     string mime;
                     int code;
 
-                    var body = FireGetContent(sFile, dir, out code, out mime);
+                    string body;
+                    try
+                    {
+                        body = FireGetContent(sFile, dir, out code, out mime);
+                    }
+                    catch (Exception ex)
+                    {
+                        // Selhání obsluhy odpoví kódem 500 s textem výjimky a naslouchání běží dál.
+                        code = 500;
+                        mime = "text/plain";
+                        body = ex.ToString();
+                    }
+
                     var bBody = Encoding.UTF8.GetBytes(body);
                     int bodyLength = bBody.Length;
 
-                    SendHeader(sHttpVersion, bodyLength, string.Format(" {0} OK", code), mime, ref socket);
+                    SendHeader(sHttpVersion, bodyLength, string.Format(" {0} {1}", code, HttpWorkerRequest.GetStatusDescription(code)), mime, ref socket);
                     SendToBrowser(bBody, ref socket);
                     socket.Close();
                 }

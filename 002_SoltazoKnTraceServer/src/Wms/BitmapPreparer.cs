@@ -143,9 +143,11 @@ namespace Soltazo.Kn.Trace.Server.Wms
 			{
 				for (int i = 0; i < ret.Length; i++)
 				{
-					// A single Read may return fewer bytes than asked, and the return value is
-					// ignored.
-					ds.Read(ret[i], 0, ret[i].Length);
+					// Read returns fewer bytes than asked only where the file ends early.
+					if (ds.Read(ret[i], 0, ret[i].Length) < ret[i].Length)
+					{
+						throw new EndOfStreamException();
+					}
 				}
 			}
 

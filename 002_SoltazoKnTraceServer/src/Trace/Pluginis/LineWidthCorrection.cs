@@ -70,46 +70,50 @@ namespace Soltazo.Kn.Trace.Server.Trace.Pluginis
                             PointF mx = p2 - new SizeF((a.Y - b.Y) / length * v, (-a.X + b.X) / length * v);
                             Point mxi = new Point((int)Math.Round(mx.X), (int)Math.Round(mx.Y));
 
-                            byte valP;
-                            byte valM;
+                            // BitData is indexed [row][column]. An out-of-range pixel throws and
+                            // is swallowed by its empty catch, so that side just finds nothing
+                            // (PEN) while the other side is still looked at.
+                            byte valP = PEN;
+                            byte valM = PEN;
                             try
                             {
-                                // BitData is indexed [row][column]. Out-of-range pixels throw and
-                                // are swallowed by the empty catch, so that step just finds
-                                // nothing.
                                 valP = context.BitData[pxi.Y][pxi.X];
-                                valM = context.BitData[mxi.Y][mxi.X];
-                                if (!foundP)
-                                {
-                                    // foundP tracks the TRACK hit despite its name. A TRACK hit on
-                                    // the minus side records a negative distance, and the minus
-                                    // side wins if both sides hit at the same step.
-                                    if (valP == TRACK)
-                                    {
-                                        foundP = true;
-                                        dist1[param_i] = v;
-                                    }
-                                    if (valM == TRACK)
-                                    {
-                                        foundP = true;
-                                        dist1[param_i] = -v;
-                                    }
-                                }
-                                if (!foundM)
-                                {
-                                    if (valP == BACKGROUND)
-                                    {
-                                        foundM = true;
-                                        dist2[param_i] = v;
-                                    }
-                                    if (valM == BACKGROUND)
-                                    {
-                                        foundM = true;
-                                        dist2[param_i] = -v;
-                                    }
-                                }
                             }
                             catch { }
+                            try
+                            {
+                                valM = context.BitData[mxi.Y][mxi.X];
+                            }
+                            catch { }
+                            if (!foundP)
+                            {
+                                // foundP tracks the TRACK hit despite its name. A TRACK hit on
+                                // the minus side records a negative distance, and the minus
+                                // side wins if both sides hit at the same step.
+                                if (valP == TRACK)
+                                {
+                                    foundP = true;
+                                    dist1[param_i] = v;
+                                }
+                                if (valM == TRACK)
+                                {
+                                    foundP = true;
+                                    dist1[param_i] = -v;
+                                }
+                            }
+                            if (!foundM)
+                            {
+                                if (valP == BACKGROUND)
+                                {
+                                    foundM = true;
+                                    dist2[param_i] = v;
+                                }
+                                if (valM == BACKGROUND)
+                                {
+                                    foundM = true;
+                                    dist2[param_i] = -v;
+                                }
+                            }
 
                             if (bad)
                             {
@@ -127,8 +131,9 @@ namespace Soltazo.Kn.Trace.Server.Trace.Pluginis
                     }
 
                     // The midpoint between the typical TRACK and BACKGROUND distances. A sentinel
-                    // makes it huge, so the check below nulls it.
-                    float? adjust = (AbsMin(dist2, false) - AbsMin(dist1, true)) / 2.0f;
+                    // makes it huge, so the check below nulls it; it is taken in float, as two
+                    // sentinels subtracted as int overflow to a small value.
+                    float? adjust = ((float)AbsMin(dist2, false) - AbsMin(dist1, true)) / 2.0f;
                     // something bad happened, ignore correction
                     if (Math.Abs(adjust.Value) > 20)
                         adjust = null;
@@ -148,6 +153,9 @@ namespace Soltazo.Kn.Trace.Server.Trace.Pluginis
                 Point b = points[(i + 1) % points.Length].Point;
                 float length = (float)Geometry.PointDistance(a, b);
 
+                // An edge between two equal points has no normal, so it shifts nothing.
+                if (length == 0)
+                    continue;
 
                 for (int phase = 0; phase < 2; phase++)
                 {
