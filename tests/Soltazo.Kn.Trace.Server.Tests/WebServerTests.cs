@@ -19,6 +19,8 @@ namespace Soltazo.Kn.Trace.Server.Tests
             {
                 WebException ex = Assert.Throws<WebException>(() => new WebClient().DownloadString("http://127.0.0.1:" + port + "/a/b"));
                 Assert.Equal(HttpStatusCode.InternalServerError, ((HttpWebResponse)ex.Response).StatusCode);
+                // the socket is closed after each answer, so the client must not keep it for the next
+                Assert.Equal("close", ex.Response.Headers["Connection"]);
             }
         }
     }

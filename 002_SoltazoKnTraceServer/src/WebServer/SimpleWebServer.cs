@@ -80,6 +80,8 @@ namespace Soltazo.Kn.Trace.Server.WebServer
             Buf = Buf.Append("Server: SOLTAZO.WebServer\r\n");
             Buf = Buf.Append(string.Format("Content-Type: {0}\r\n", mime));
             Buf = Buf.Append("Accept-Ranges: bytes\r\n");
+            // Spojení se po odpovědi zavírá, klient ho tedy nesmí použít znovu.
+            Buf = Buf.Append("Connection: close\r\n");
             Buf = Buf.Append("Content-Length: " + totBytes + "\r\n\r\n");
 
             // Převod z kódu na četbu
