@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using Soltazo.Kn.Trace.Server.Trace;
 using Soltazo.Kn.Trace.Server.Trace.Interfaces;
-using Soltazo.Kn.Trace.Server.Trace.Pluginis;
+using Soltazo.Kn.Trace.Server.Trace.Plugins;
 using Xunit;
 
 namespace Soltazo.Kn.Trace.Server.Tests

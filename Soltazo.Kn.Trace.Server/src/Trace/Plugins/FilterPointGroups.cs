@@ -6,7 +6,7 @@ using System.Drawing;
 using Soltazo.Kn.Trace.Server.Trace.Interfaces;
 using System.Globalization;
 
-namespace Soltazo.Kn.Trace.Server.Trace.Pluginis
+namespace Soltazo.Kn.Trace.Server.Trace.Plugins
 {
     /// <summary>
     /// Drops intermediate points that lie within tolerance of the line joining the last kept point

@@ -6,7 +6,7 @@ using System.Drawing;
 using Soltazo.Kn.Trace.Server.Trace.Interfaces;
 using System.Globalization;
 
-namespace Soltazo.Kn.Trace.Server.Trace.Pluginis
+namespace Soltazo.Kn.Trace.Server.Trace.Plugins
 {
     /// <summary>
     /// Greedily reinserts original points lying farther than maxDistance from the current closed

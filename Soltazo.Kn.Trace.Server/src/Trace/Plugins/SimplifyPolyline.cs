@@ -6,7 +6,7 @@ using System.Drawing;
 using Soltazo.Kn.Trace.Server.Trace.Interfaces;
 using System.Globalization;
 
-namespace Soltazo.Kn.Trace.Server.Trace.Pluginis
+namespace Soltazo.Kn.Trace.Server.Trace.Plugins
 {
     /// <summary>
     /// Removes points from a closed outline whose neighbours, beyond minDistance, form a chord that

@@ -5,7 +5,7 @@ using System.Drawing;
 
 using Soltazo.Kn.Trace.Server.Trace.Interfaces;
 
-namespace Soltazo.Kn.Trace.Server.Trace.Pluginis
+namespace Soltazo.Kn.Trace.Server.Trace.Plugins
 {
     /// <summary>
     /// Shifts each point along the edge normals so the outline sits at the pen stroke's centre,

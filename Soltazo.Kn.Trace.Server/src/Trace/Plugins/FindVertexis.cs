@@ -6,7 +6,7 @@ using System.Drawing;
 using Soltazo.Kn.Trace.Server.Trace.Interfaces;
 using System.Globalization;
 
-namespace Soltazo.Kn.Trace.Server.Trace.Pluginis
+namespace Soltazo.Kn.Trace.Server.Trace.Plugins
 {
     /// <summary>
     /// Snaps corners: where two longer edges are joined by a cluster of short segments, the cluster

@@ -6,7 +6,7 @@ using System.Drawing;
 using Soltazo.Kn.Trace.Server.Trace.Interfaces;
 using System.Globalization;
 
-namespace Soltazo.Kn.Trace.Server.Trace.Pluginis
+namespace Soltazo.Kn.Trace.Server.Trace.Plugins
 {
     /// <summary>
     /// Marks points that are local extremes of distance from stepCount far-away targets on a circle
