@@ -103,8 +103,7 @@ namespace Soltazo.Kn.Trace.Server
             get
             {
                 XmlNode node = this.xml.SelectSingleNode("/config/wms/surroundingToDownload");
-                double ret = double.Parse(node.Attributes["size"].Value, CultureInfo.InvariantCulture);
-                return ret;
+                return double.Parse(node.Attributes["size"].Value, CultureInfo.InvariantCulture);
             }
         }
 
@@ -131,8 +130,7 @@ namespace Soltazo.Kn.Trace.Server
             get
             {
                 XmlNode node = this.xml.SelectSingleNode("/config/wms/downloader");
-                double ret = double.Parse(node.Attributes["tileSize"].Value, CultureInfo.InvariantCulture);
-                return ret;
+                return double.Parse(node.Attributes["tileSize"].Value, CultureInfo.InvariantCulture);
             }
         }
 

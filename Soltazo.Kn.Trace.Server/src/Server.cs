@@ -95,7 +95,7 @@ namespace Soltazo.Kn.Trace.Server
                 {
                     try
                     {
-                        Assembly asm = Assembly.LoadFrom(file);
+                        Assembly.LoadFrom(file);
                         Console.WriteLine("Plugin {0} loaded.", Path.GetFileName(file));
                     }
                     catch

@@ -20,12 +20,10 @@ namespace Soltazo.Kn.Trace.Server.Cache
             NumberFormatInfo fi = NumberFormatInfo.InvariantInfo;
             // Four decimals of invariant-culture degrees; tiles closer than 0.0001 degree on every
             // edge share one file.
-            string res = tile.Rectangle.Left.ToString("F4", fi) + "_" +
+            return tile.Rectangle.Left.ToString("F4", fi) + "_" +
                 tile.Rectangle.Bottom.ToString("F4", fi) + "_" +
                 tile.Rectangle.Right.ToString("F4", fi) + "_" +
                 tile.Rectangle.Top.ToString("F4", fi) + ".kn";
-
-            return res;
         }
 
         public bool IsExists(Tile tile)

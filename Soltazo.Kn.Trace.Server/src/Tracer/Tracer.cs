@@ -65,9 +65,9 @@ namespace Soltazo.Kn.Trace.Server.Tracer
 
         private Point[] FillFloodAndGetBorderPoints(Point innerPoint)
         {
-            System.Collections.Generic.List<Point> borderPoints = new List<Point>();
+            List<Point> borderPoints = new List<Point>();
 
-            System.Collections.Generic.Queue<Point> open = new Queue<Point>();
+            Queue<Point> open = new Queue<Point>();
 
             open.Enqueue(innerPoint);
 

@@ -130,9 +130,7 @@ namespace Soltazo.Kn.Trace.Server.WebServer
                         continue;
                     }
 
-                    string incomingBufferString = Encoding.ASCII.GetString(incomingBuffer);
-
-                    string sBuffer = incomingBufferString;
+                    string sBuffer = Encoding.ASCII.GetString(incomingBuffer);
 
                     if (sBuffer.Substring(0, 3) != "GET")
                     {
@@ -188,9 +186,8 @@ namespace Soltazo.Kn.Trace.Server.WebServer
                     }
 
                     var bBody = Encoding.UTF8.GetBytes(body);
-                    int bodyLength = bBody.Length;
 
-                    SendHeader(sHttpVersion, bodyLength, string.Format(" {0} {1}", code, HttpWorkerRequest.GetStatusDescription(code)), mime, ref socket);
+                    SendHeader(sHttpVersion, bBody.Length, string.Format(" {0} {1}", code, HttpWorkerRequest.GetStatusDescription(code)), mime, ref socket);
                     SendToBrowser(bBody, ref socket);
                     socket.Close();
                 }

@@ -64,9 +64,7 @@ namespace Soltazo.Kn.Trace.Server.Wms
 
 			b.UnlockBits(bitData);
 
-            data = BitmapFilterManager.Instance.Filter(data);
-
-			return data;
+            return BitmapFilterManager.Instance.Filter(data);
 		}
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace Soltazo.Kn.Trace.Server.Wms
 
         public Point ToXY(PointGeo point)
         {
-            return new System.Drawing.Point(
+            return new Point(
                 (int)Math.Round((point.Lon - this.rectangle.Left) / (this.rectangle.Right - this.rectangle.Left) * this.resolution),
                 this.resolution - (int)Math.Round((point.Lat - this.rectangle.Bottom) / (this.rectangle.Top - this.rectangle.Bottom) * this.resolution));
         }

@@ -38,7 +38,7 @@ namespace Soltazo.Kn.Trace.Server.Wms
         {
             NumberFormatInfo nfi = NumberFormatInfo.InvariantInfo;
 
-            double tPxRatio = (double)this.verticalSkipPx / (double)tile.Resolution;
+            double tPxRatio = (double)this.verticalSkipPx / tile.Resolution;
 
             double vzdalenost = tPxRatio * (tile.Rectangle.Top - tile.Rectangle.Bottom);
 
@@ -67,8 +67,8 @@ namespace Soltazo.Kn.Trace.Server.Wms
                     {
                         g.DrawImage(
                             imge,
-                            new Rectangle(new System.Drawing.Point(), img.Size),
-                            new Rectangle(new System.Drawing.Point(0, this.verticalSkipPx), img.Size),
+                            new Rectangle(new Point(), img.Size),
+                            new Rectangle(new Point(0, this.verticalSkipPx), img.Size),
                             GraphicsUnit.Pixel
                         );
                     }

@@ -208,7 +208,7 @@ namespace Soltazo.Kn.Trace.Server.Trace.Plugins
             {
                 // The shift is truncated toward zero, not rounded. The input array is modified in
                 // place and returned.
-                points[i] = new TracePoint(points[i].Point + new System.Drawing.Size((int)(shifts[i].Width), (int)(shifts[i].Height)), points[i].Index);
+                points[i] = new TracePoint(points[i].Point + new Size((int)(shifts[i].Width), (int)(shifts[i].Height)), points[i].Index);
             }
 
 
