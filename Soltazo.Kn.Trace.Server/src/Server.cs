@@ -31,7 +31,7 @@ namespace Soltazo.Kn.Trace.Server
 
 		private List<PointGeo> pointCollection = new List<PointGeo>();
 
-        private bool starter = false;
+        private bool started = false;
 
 		public Server()
 		{
@@ -40,12 +40,12 @@ namespace Soltazo.Kn.Trace.Server
 		public void Start()
 		{
             // Guards against a second Start re-registering filters and binding the port again.
-            if (this.starter)
+            if (this.started)
             {
                 return;
             }
 
-            this.starter = true;
+            this.started = true;
 
             // Plugins must load before the filter managers are first touched, because those scan
             // loaded assemblies only once.
@@ -89,9 +89,9 @@ namespace Soltazo.Kn.Trace.Server
 
             foreach (var file in pluginFiles)
             {
-                var fi = new FileInfo(file);
+                var fileInfo = new FileInfo(file);
                 // Case-sensitive check, so a file ending ".DLL" is ignored.
-                if (fi.Extension.Equals(".dll"))
+                if (fileInfo.Extension.Equals(".dll"))
                 {
                     try
                     {

@@ -26,14 +26,14 @@ namespace Soltazo.Kn.Trace.Server.Export
                 using (XmlTextWriter writer = new XmlTextWriter(sw))
                 {
                     writer.Formatting = System.Xml.Formatting.Indented;
-                    WriterToXml(writer, points);
+                    WriteToXml(writer, points);
                 }
             }
 
             return sb.ToString();
         }
 
-        private void WriterToXml(XmlTextWriter writer, PointGeo[] buildings)
+        private void WriteToXml(XmlTextWriter writer, PointGeo[] points)
         {
             writer.WriteStartDocument();
             writer.WriteStartElement("soltazo");
@@ -44,7 +44,7 @@ namespace Soltazo.Kn.Trace.Server.Export
 
             // nodes
             int firstNodeId = nodeId;
-            foreach (PointGeo tp in buildings)
+            foreach (PointGeo tp in points)
             {
                 writer.WriteStartElement("node");
                 writer.WriteAttributeString("id", nodeId.ToString());

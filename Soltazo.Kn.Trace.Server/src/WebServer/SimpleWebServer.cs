@@ -85,9 +85,9 @@ namespace Soltazo.Kn.Trace.Server.WebServer
             Buf = Buf.Append("Content-Length: " + totBytes + "\r\n\r\n");
 
             // Převod z kódu na četbu
-            Byte[] bErrorLine = Encoding.ASCII.GetBytes(Buf.ToString());
+            Byte[] bHeader = Encoding.ASCII.GetBytes(Buf.ToString());
 
-            SendToBrowser(bErrorLine, ref socket);
+            SendToBrowser(bHeader, ref socket);
         }
 
         private void SendToBrowser(String sData, ref Socket socket)

@@ -41,13 +41,13 @@ namespace Soltazo.Kn.Trace.Server.Wms
 			{
 				for (int x = 0; x < width; x++)
 				{
-					byte v1 = p[x * 3 + 2 + offset];
-					byte v2 = p[x * 3 + 1 + offset];
-					byte v3 = p[x * 3 + 0 + offset];
+					byte red = p[x * 3 + 2 + offset];
+					byte green = p[x * 3 + 1 + offset];
+					byte blue = p[x * 3 + 0 + offset];
 
 					// A pixel is pen only when its brightest channel is below the threshold; with
 					// threshold 128, (100, 120, 90) is pen.
-					int max = Math.Max(Math.Max(v1, v2), v3);
+					int max = Math.Max(Math.Max(red, green), blue);
 
 					if (max < treshold)
 					{
@@ -126,14 +126,14 @@ namespace Soltazo.Kn.Trace.Server.Wms
 
 		public byte[][] Load(Stream stream)
 		{
-			int ii = stream.ReadByte();
-			int jj = stream.ReadByte();
-			int width = ii * 256 + jj;
+			int high = stream.ReadByte();
+			int low = stream.ReadByte();
+			int width = high * 256 + low;
 
-			ii = stream.ReadByte();
-			jj = stream.ReadByte();
+			high = stream.ReadByte();
+			low = stream.ReadByte();
 
-			int height = ii * 256 + jj;
+			int height = high * 256 + low;
 
 			byte[][] ret = CreateArray(width, height, false);
 

@@ -63,10 +63,10 @@ namespace Soltazo.Kn.Trace.Server.Wms
                 {
                     using (var g = Graphics.FromImage(img))
                     using (var stream = new MemoryStream(fileData))
-                    using (var imge = new Bitmap(stream))
+                    using (var downloaded = new Bitmap(stream))
                     {
                         g.DrawImage(
-                            imge,
+                            downloaded,
                             new Rectangle(new Point(), img.Size),
                             new Rectangle(new Point(0, this.verticalSkipPx), img.Size),
                             GraphicsUnit.Pixel

@@ -55,8 +55,8 @@ namespace Soltazo.Kn.Trace.Server.Trace.Plugins
                             p = 1.0f - p;
                         PointF p2 = new PointF(a.X * (1.0f - p) + b.X * p, a.Y * (1.0f - p) + b.Y * p);
 
-                        bool foundP = false;
-                        bool foundM = false;
+                        bool foundTrack = false;
+                        bool foundBackground = false;
                         // Steps one pixel at a time along both normal directions. After 10 steps,
                         // missing hits get sentinel values.
                         for (int v = 0; ; v++)
@@ -85,46 +85,45 @@ namespace Soltazo.Kn.Trace.Server.Trace.Plugins
                                 valM = context.BitData[mxi.Y][mxi.X];
                             }
                             catch { }
-                            if (!foundP)
+                            if (!foundTrack)
                             {
-                                // foundP tracks the TRACK hit despite its name. A TRACK hit on
-                                // the minus side records a negative distance, and the minus
-                                // side wins if both sides hit at the same step.
+                                // A TRACK hit on the minus side records a negative distance, and
+                                // the minus side wins if both sides hit at the same step.
                                 if (valP == TRACK)
                                 {
-                                    foundP = true;
+                                    foundTrack = true;
                                     dist1[param_i] = v;
                                 }
                                 if (valM == TRACK)
                                 {
-                                    foundP = true;
+                                    foundTrack = true;
                                     dist1[param_i] = -v;
                                 }
                             }
-                            if (!foundM)
+                            if (!foundBackground)
                             {
                                 if (valP == BACKGROUND)
                                 {
-                                    foundM = true;
+                                    foundBackground = true;
                                     dist2[param_i] = v;
                                 }
                                 if (valM == BACKGROUND)
                                 {
-                                    foundM = true;
+                                    foundBackground = true;
                                     dist2[param_i] = -v;
                                 }
                             }
 
                             if (bad)
                             {
-                                if (!foundP)
+                                if (!foundTrack)
                                     dist1[param_i] = int.MaxValue - 1;
-                                if (!foundM)
+                                if (!foundBackground)
                                     dist2[param_i] = int.MinValue + 1;
                                 break;
                             }
 
-                            if (foundP && foundM)
+                            if (foundTrack && foundBackground)
                                 break;
                         }
 
